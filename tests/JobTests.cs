@@ -49,6 +49,176 @@ public class JobTests
     }
 
     [Fact]
+    public void J4PlayerWalksRunsWhileStaminaLastsThenWalksUntilItIsFull()
+    {
+        var session = Level();
+        var player = Player(session);
+        session.Run("press ui_left");
+        Assert.Equal(-3, Moved(session, "wait 1"), 0.1);
+        Assert.Equal(System.Math.PI / 2, player.Rotation.Y, 0.01);
+
+        session.Run("press run");
+        Assert.Equal(-5, Moved(session, "wait 1"), 0.1);
+        session.Run("wait 1");
+        Assert.True(player.IsExhausted);
+        Assert.Equal(-3, Moved(session, "wait 1"), 0.1);
+        session.Run("wait 3.1");
+        Assert.False(player.IsExhausted);
+        Assert.Equal(-5, Moved(session, "wait 0.5") * 2, 0.1);
+    }
+
+    [Fact]
+    public void J5FountainFillsStonesAndAClickInRangeThrowsOne()
+    {
+        var session = Level();
+        var player = Player(session);
+        var landed = new List<Vector3>();
+        App.Context.OnStoneLanded += landed.Add;
+        Throw(session, -3, 3);
+        Assert.Equal(0, player.StoneCount);
+
+        session.Run("press ui_left");
+        session.Run("wait 1");
+        session.Run("release ui_left");
+        Assert.Equal(2, player.StoneCount);
+        Assert.Contains("preview (-3.0, 3.0)", Mouse(session, -3, 3));
+        Assert.Contains("preview off", Throw(session, -3, 8));
+        Assert.Equal(2, player.StoneCount);
+
+        Throw(session, -3, 3);
+        Assert.Equal(1, player.StoneCount);
+        session.Run("wait 2");
+        Assert.Equal(new Vector3(-3, 0, 3), Round(landed[0]));
+        Assert.DoesNotContain(session.Nodes(), node => node is Stone);
+    }
+
+    [Fact]
+    public void J6ALandedStoneDistractsTheGuardAndTheSentryInItsRange()
+    {
+        var session = Level();
+        var (player, guard, sentry) = (Player(session), Guard(session), session.Get<Sentry>("Sentry"));
+        var landed = new List<Vector3>();
+        App.Context.OnStoneLanded += landed.Add;
+        player.RefillStones();
+        player.Position = At(4, 5);
+        guard.Position = At(10, 7);
+        Throw(session, 8, 3);
+        session.Run("wait 2.5");
+        Assert.Equal(EnemyState.Distracted, guard.State);
+        session.Run("wait 1");
+        Assert.InRange(guard.Position.DistanceTo(At(8, 3)), 0.9, 1.1);
+        session.Run("wait 2");
+        Assert.Equal(EnemyState.Patrolling, guard.State);
+
+        player.Position = At(-2, -2);
+        Throw(session, -4, -5);
+        session.Run("wait 2.5");
+        Assert.Equal(new Vector3(-4, 0, -5), Round(landed[1]));
+        Assert.NotEqual(0, sentry.Rotation.Y);
+        session.Run("wait 4");
+        Assert.Equal(0, sentry.Rotation.Y);
+    }
+
+    [Fact]
+    public void J7TheBushHidesAnUnseenPlayerOnly()
+    {
+        var session = Level();
+        var (player, guard) = (Player(session), Guard(session));
+        player.Position = At(7, 7);
+        session.Run("press ui_down");
+        session.Run("wait 0.7");
+        session.Run("release ui_down");
+        Assert.Contains("hidden True", session.Screen());
+        session.Run("wait 5");
+        Assert.Equal(EnemyState.Patrolling, guard.State);
+
+        session.Run("press ui_up");
+        Assert.Contains("hidden False", session.Run("wait 1"));
+        session.Run("release ui_up");
+        guard.Position = At(9.5f, 7);
+        session.Run("wait 0.2");
+        session.Run("press ui_down");
+        session.Run("wait 1");
+        Assert.Contains("hidden False", session.Screen());
+    }
+
+    [Fact]
+    public void J8GuardWalksItsWaypointsInTurnAndIdlesWithNone()
+    {
+        var session = Level();
+        var guard = Guard(session);
+        session.Run("wait 4.5");
+        Assert.Equal(9, guard.Position.Z, 0.2);
+        session.Run("wait 4");
+        Assert.Equal(1, guard.Position.Z, 0.2);
+        session.Run("wait 1");
+        Assert.Equal(3, guard.Position.Z, 0.2);
+
+        session.Get<Node3D>("A").QueueFree();
+        session.Get<Node3D>("B").QueueFree();
+        session.Run("wait 4");
+        Assert.Equal(EnemyState.Idling, guard.State);
+    }
+
+    [Fact]
+    public void J9GuardSearchesChasesBehindNoWallAndCatchesThePlayer()
+    {
+        var session = Level();
+        var (player, guard) = (Player(session), Guard(session));
+        player.Position = At(8.5f, 2.5f);
+        session.Run("wait 0.2");
+        Assert.Equal(EnemyState.Searching, guard.State);
+        player.Position = At(6.2f, 0.5f);
+        session.Run("wait 0.5");
+        Assert.Equal(EnemyState.Patrolling, guard.State);
+
+        player.Position = At(8.5f, 2.5f);
+        session.Run("wait 0.5");
+        Assert.Equal(EnemyState.Chasing, guard.State);
+        Assert.Equal(7, ((SphereShape3D)session.Get<PlayerDetector>("PlayerDetector").Shape).Radius);
+        player.Position = At(0, 0);
+        session.Run("wait 0.1");
+        Assert.Equal(EnemyState.Alarmed, guard.State);
+        session.Run("wait 2");
+        Assert.Equal(EnemyState.Patrolling, guard.State);
+
+        player.Position = At(8.5f, guard.Position.Z);
+        Assert.Contains("You were caught!", session.Run("wait 2.5"));
+    }
+
+    [Fact]
+    public void J11SentryCatchesAPlayerThatStaysInView()
+    {
+        var session = Level();
+        var sprite = session.Get<Sprite3D>("Detection");
+        Player(session).Position = At(-3, -6);
+        session.Run("press ui_left");
+        session.Run("wait 0.3");
+        Assert.InRange(sprite.Scale.X, 0.5, 4);
+        session.Run("release ui_left");
+        session.Run("press ui_right");
+        session.Run("wait 0.3");
+        Assert.False(sprite.Visible);
+
+        session.Run("release ui_right");
+        session.Run("press ui_left");
+        Assert.Contains("You were caught!", session.Run("wait 1"));
+    }
+
+    [Fact]
+    public void J12ReachingTheRocketFliesOffAndWins()
+    {
+        var session = Level();
+        var player = Player(session);
+        session.Run("press ui_up");
+        session.Run("wait 3");
+        Assert.False(player.Visible);
+        Assert.Equal(0, Moved(session, "wait 1", 'z'));
+        Assert.DoesNotContain("You escaped!", session.Screen());
+        Assert.StartsWith("You escaped!", session.Run("wait 3"));
+    }
+
+    [Fact]
     public void J13EndScreenShowsTheResultAndRetryStartsAfresh()
     {
         var session = Level();
