@@ -64,9 +64,8 @@ public partial class PlayerDetector : CollisionShape3D
 
     private void OnStateChanged(EnemyState state)
     {
-        // Fill is hidden while Searching and Alarmed, so _PhysicsProcess skips those states and
-        // their cases never run.
-        _fillSprite.Visible = state != EnemyState.Searching && state != EnemyState.Alarmed;
+        // Fill shows in the states that _PhysicsProcess sizes it for, hidden while idling or patrolling.
+        _fillSprite.Visible = state != EnemyState.Idling && state != EnemyState.Patrolling;
         (_sprite.Modulate, _fillSprite.Modulate) = GetColors(state);
 
         if (state == EnemyState.Chasing)

@@ -187,6 +187,27 @@ public class JobTests
     }
 
     [Fact]
+    public void J10DetectorFillAndRingShowTheGuardsState()
+    {
+        var session = Level();
+        var (player, fill, ring) = (Player(session), session.Get<Sprite3D>("Fill"), session.Get<Sprite3D>("Ring"));
+        player.Position = At(8.5f, 2.5f);
+        session.Run("wait 0.1");
+        float searching = fill.Scale.X;
+        session.Run("wait 0.1");
+        Assert.True(fill.Visible);
+        Assert.InRange(searching, 0.1, fill.Scale.X - 0.1);
+        session.Run("wait 0.3");
+        Assert.Equal((7f, new Color(1, 0, 0, 0.05f)), (ring.Scale.X, ring.Modulate));
+
+        player.Position = At(0, 0);
+        session.Run("wait 0.01");
+        Assert.Equal(7, fill.Scale.X, 0.1);
+        session.Run("wait 1");
+        Assert.Equal(3.5, fill.Scale.X, 0.2);
+    }
+
+    [Fact]
     public void J11SentryCatchesAPlayerThatStaysInView()
     {
         var session = Level();
