@@ -96,7 +96,7 @@ public class Session
 
     private static string Sprite(Node sentry)
     {
-        var sprite = (Sprite3D)sentry.GetChild(2);
+        Sprite3D sprite = Under(sentry).OfType<Sprite3D>().First();
         return sprite.Visible ? sprite.Scale.X.ToString("0.00", CultureInfo.InvariantCulture) : "off";
     }
 
