@@ -230,9 +230,8 @@ public partial class Enemy : CharacterBody3D, IDistractable
 
 		var q = PhysicsRayQueryParameters3D.Create(this.Position, _player.Position);
 		var result = GetWorld3D().DirectSpaceState.IntersectRay(q);
-		// A ray that hits nothing gives an empty result, so the lookup relies on the ray reaching
-		// something.
-		var hasLos = result["collider"].AsGodotObject() is Player;
+		// A ray that hits nothing gives an empty result, which counts as no line of sight.
+		var hasLos = result.Count > 0 && result["collider"].AsGodotObject() is Player;
 
 		// AddSeenBy and RemoveSeenBy are only called on a change, so each call is paired and never
 		// repeated.

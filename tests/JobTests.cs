@@ -165,6 +165,9 @@ public class JobTests
     {
         var session = Level();
         var (player, guard) = (Player(session), Guard(session));
+        player.Position = guard.Position + new Vector3(0.3f, 0, 0);
+        session.Run("wait 0.1");
+        Assert.Equal(EnemyState.Patrolling, guard.State);
         player.Position = At(8.5f, 2.5f);
         session.Run("wait 0.2");
         Assert.Equal(EnemyState.Searching, guard.State);
