@@ -228,7 +228,7 @@ public partial class Enemy : CharacterBody3D, IDistractable
 			return;
 		}
 
-		var q = PhysicsRayQueryParameters3D.Create(this.Position, _player.Position);
+		var q = PhysicsRayQueryParameters3D.Create(this.GlobalPosition, _player.GlobalPosition);
 		var result = GetWorld3D().DirectSpaceState.IntersectRay(q);
 		// A ray that hits nothing gives an empty result, which counts as no line of sight.
 		var hasLos = result.Count > 0 && result["collider"].AsGodotObject() is Player;

@@ -36,7 +36,7 @@ public partial class NavAgent : NavigationAgent3D
     public void Stop()
     {
         _target = null;
-        TargetPosition = _agentRoot.Position;
+        TargetPosition = _agentRoot.GlobalPosition;
     }
 
     public bool HasTarget()
@@ -46,7 +46,7 @@ public partial class NavAgent : NavigationAgent3D
 
     private void UpdateTargetPosition()
     {
-        TargetPosition = _target.Position;
+        TargetPosition = _target.GlobalPosition;
         _lastUpdate = Time.GetTicksMsec();
     }
 }

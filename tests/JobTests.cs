@@ -153,6 +153,9 @@ public class JobTests
         Assert.Equal(1, guard.Position.Z, 0.2);
         session.Run("wait 1");
         Assert.Equal(3, guard.Position.Z, 0.2);
+        session.Get<Node3D>("Waypoints").Position = new Vector3(-4, 0, 0);
+        session.Run("wait 2");
+        Assert.Equal(8, guard.Position.X, 0.2);
 
         session.Get<Node3D>("A").QueueFree();
         session.Get<Node3D>("B").QueueFree();
