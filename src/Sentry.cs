@@ -67,9 +67,10 @@ public partial class Sentry : CharacterBody3D, IDistractable
 				if (_distractedFor >= _distractedTime)
 				{
 					// Restore the facing from _Ready before watching again, since Distract
-					// overwrote it.
+					// overwrote it; a player still in view is searched for afresh.
 					Rotation = _initRotation;
-					SetState(SentryState.Watching);
+					_detectingPlayerFor = 0;
+					SetState(_player != null ? SentryState.Searching : SentryState.Watching);
 				}
 				break;
 		}

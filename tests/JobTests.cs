@@ -229,6 +229,10 @@ public class JobTests
 
         session.Run("release ui_right");
         session.Run("press ui_left");
+        session.Run("wait 0.2");
+        session.Get<Sentry>("Sentry").Distract(At(-6, 0));
+        session.Run("release ui_left");
+        Assert.DoesNotContain("caught", session.Run("wait 3.9"));
         Assert.Contains("You were caught!", session.Run("wait 1"));
     }
 
