@@ -197,9 +197,8 @@ public partial class Player : CharacterBody3D
 		{
 			Stamina = Mathf.Min(_maxStamina, Stamina + (delta * _staminaRegen));
 			StaminaNormalized = Stamina / _maxStamina;
-			// This also fires every frame at full stamina while resting, so ExhaustedChanged is
-			// emitted repeatedly even when IsExhausted was already false.
-			if (Stamina >= _maxStamina)
+			// ExhaustedChanged fires once, when an exhausted player's stamina is full again.
+			if (IsExhausted && Stamina >= _maxStamina)
 			{
 				IsExhausted = false;
 				EmitSignal(SignalName.ExhaustedChanged);
