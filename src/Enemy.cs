@@ -193,9 +193,9 @@ public partial class Enemy : CharacterBody3D, IDistractable
 	{
 		_detector.SetChase(false);
 
-		int num = _pathParent.GetChildCount();
+		int waypointCount = _pathParent.GetChildCount();
 		// With no waypoints the guard idles in place and Distract still accepts it.
-		if (num == 0)
+		if (waypointCount == 0)
 		{
 			Stop();
 			SetState(EnemyState.Idling);
@@ -208,7 +208,7 @@ public partial class Enemy : CharacterBody3D, IDistractable
 		{
 			// With resume false the guard advances to the next child and wraps; with 3 children,
 			// index 2 goes to 0.
-			_currentPathIndex = ++_currentPathIndex % num;
+			_currentPathIndex = ++_currentPathIndex % waypointCount;
 		}
 
 		_nav.SetTarget(_pathParent.GetChild(_currentPathIndex) as Node3D);
@@ -228,8 +228,8 @@ public partial class Enemy : CharacterBody3D, IDistractable
 			return;
 		}
 
-		var q = PhysicsRayQueryParameters3D.Create(this.GlobalPosition, _player.GlobalPosition);
-		var result = GetWorld3D().DirectSpaceState.IntersectRay(q);
+		var query = PhysicsRayQueryParameters3D.Create(GlobalPosition, _player.GlobalPosition);
+		var result = GetWorld3D().DirectSpaceState.IntersectRay(query);
 		// A ray that hits nothing gives an empty result, which counts as no line of sight.
 		var hasLos = result.Count > 0 && result["collider"].AsGodotObject() is Player;
 
