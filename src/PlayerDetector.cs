@@ -24,9 +24,9 @@ public partial class PlayerDetector : CollisionShape3D
 
     public void SetChase(bool state)
     {
-        float chaseValue = state ? _chaseDetectionRadius : _detectionRadius;
-        _shape.Radius = chaseValue;
-        _sprite.Scale = new Vector3(chaseValue, 1, chaseValue);
+        float radius = state ? _chaseDetectionRadius : _detectionRadius;
+        _shape.Radius = radius;
+        _sprite.Scale = new Vector3(radius, 1, radius);
     }
 
     public override void _PhysicsProcess(double delta)
