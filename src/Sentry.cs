@@ -80,7 +80,7 @@ public partial class Sentry : CharacterBody3D, IDistractable
 	{
 		// Distract and rotate towards the point.
 		_distractedFor = 0;
-       	var facingDir = (position - GlobalPosition); 
+       	var facingDir = position - GlobalPosition; 
        	// Drop the height difference so the sentry only turns around the vertical axis.
        	facingDir.Y = 0;
        	var angle = Vector3.Forward.SignedAngleTo(facingDir.Normalized(), Vector3.Up);
