@@ -8,7 +8,7 @@ using Xunit;
 public class JobTests
 {
     [Fact]
-    public void J1MainMenuPlaysTogglesFullscreenAndExits()
+    public void MainMenuPlaysTogglesFullscreenAndExits()
     {
         var session = new Session();
         Assert.StartsWith("[Play] [Fullscreen] [Exit] | window Fullscreen", session.Run("button Fullscreen"));
@@ -22,7 +22,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J2EscapePausesUntilResumeAndMainMenuUnpauses()
+    public void EscapePausesUntilResumeAndMainMenuUnpauses()
     {
         var session = Level();
         session.Run("press ui_left");
@@ -42,14 +42,14 @@ public class JobTests
     }
 
     [Fact]
-    public void J3OverlayShowsPlayTime()
+    public void OverlayShowsPlayTime()
     {
         var session = Level();
         Assert.StartsWith("01:05 |", session.Run("wait 65"));
     }
 
     [Fact]
-    public void J4PlayerWalksRunsWhileStaminaLastsThenWalksUntilItIsFull()
+    public void PlayerWalksRunsWhileStaminaLastsThenWalksUntilItIsFull()
     {
         var session = Level();
         var player = Player(session);
@@ -68,7 +68,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J5FountainFillsStonesAndAClickInRangeThrowsOne()
+    public void FountainFillsStonesAndAClickInRangeThrowsOne()
     {
         var session = Level();
         var player = Player(session);
@@ -93,7 +93,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J6ALandedStoneDistractsTheGuardAndTheSentryInItsRange()
+    public void ALandedStoneDistractsTheGuardAndTheSentryInItsRange()
     {
         var session = Level();
         var (player, guard, sentry) = (Player(session), Guard(session), session.Get<Sentry>("Sentry"));
@@ -120,7 +120,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J7TheBushHidesAnUnseenPlayerOnly()
+    public void TheBushHidesAnUnseenPlayerOnly()
     {
         var session = Level();
         var (player, guard) = (Player(session), Guard(session));
@@ -143,7 +143,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J8GuardWalksItsWaypointsInTurnAndIdlesWithNone()
+    public void GuardWalksItsWaypointsInTurnAndIdlesWithNone()
     {
         var session = Level();
         var guard = Guard(session);
@@ -164,7 +164,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J9GuardSearchesChasesBehindNoWallAndCatchesThePlayer()
+    public void GuardSearchesChasesBehindNoWallAndCatchesThePlayer()
     {
         var session = Level();
         var (player, guard) = (Player(session), Guard(session));
@@ -193,7 +193,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J10DetectorFillAndRingShowTheGuardsState()
+    public void DetectorFillAndRingShowTheGuardsState()
     {
         var session = Level();
         var (player, fill, ring) = (Player(session), session.Get<Sprite3D>("Fill"), session.Get<Sprite3D>("Ring"));
@@ -214,7 +214,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J11SentryCatchesAPlayerThatStaysInView()
+    public void SentryCatchesAPlayerThatStaysInView()
     {
         var session = Level();
         var sprite = session.Get<Sprite3D>("Detection");
@@ -237,7 +237,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J12ReachingTheRocketFliesOffAndWins()
+    public void ReachingTheRocketFliesOffAndWins()
     {
         var session = Level();
         var player = Player(session);
@@ -250,7 +250,7 @@ public class JobTests
     }
 
     [Fact]
-    public void J13EndScreenShowsTheResultAndRetryStartsAfresh()
+    public void EndScreenShowsTheResultAndRetryStartsAfresh()
     {
         var session = Level();
         session.Run("wait 3");
